@@ -36,6 +36,8 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client
             {
                 Log.Information("Starting web host");
                 WebAssemblyHostBuilder builder = CreateHostBuilder(args);
+                builder.RootComponents.Add<Routes>("#app");
+                builder.RootComponents.Add<Microsoft.AspNetCore.Components.Web.HeadOutlet>("head::after");
                 var startup = new Startup(builder.Configuration);
 
 
@@ -94,12 +96,14 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client
             services.AddInfrastructure(Configuration);
             services.AddScoped<CookieStorageAccessor>();
             services.AddScoped<CommonJsExecutor>();
+            services.AddScoped<Classes.ISearchHandler, Classes.SearchHandler>();
             services.AddScoped<ILocalizerService, LocalizerService>();
             // Scoped like the localizer service, so both live for the whole lifetime of the app in
             // the browser.
             services.AddScoped(typeof(IStringLocalizer), typeof(JsonStringLocalizer));
-            // Singleton, so every component shares one loading flag and one document list.
-            services.AddSingleton<AppStateService>();
+            // Scoped, which in the browser is one instance for the whole app, so every component
+            // shares one loading flag and one document list; it uses the scoped DialogService.
+            services.AddScoped<AppStateService>();
             services.AddTransient<UserLocalizationService>();
             services.AddCascadingAuthenticationState();
 

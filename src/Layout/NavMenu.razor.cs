@@ -6,7 +6,6 @@ using Microsoft.Extensions.Localization;
 using Radzen;
 using Radzen.Blazor;
 using Serilog;
-using Norsaro.EmployeeDossier.Infrastructure.Log;
 
 namespace Norsaro.EmployeeDossier.WebAssembly.Client.Layout;
 

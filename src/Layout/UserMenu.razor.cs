@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
-using Norsaro.EmployeeDossier.Infrastructure.Log;
 using Radzen.Blazor;
 using Norsaro.EmployeeDossier.WebAssembly.Client.Dialogs;
 using Norsaro.EmployeeDossier.Domain.Ariadne;

@@ -1,3 +1,4 @@
+using Blazor.SessionStorage.WebAssembly;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.JSInterop;

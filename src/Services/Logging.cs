@@ -17,7 +17,9 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client.Services
              .Enrich.FromLogContext()
              .WriteTo.Console(
                  Serilog.Events.LogEventLevel.Verbose,
-                 "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}")
+                 "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}",
+                 // The browser's console has no colours to set, so the theme stays plain.
+                 theme: Serilog.Sinks.SystemConsole.Themes.ConsoleTheme.None)
              .WriteTo.File("logs\\startup_.log",
                  Serilog.Events.LogEventLevel.Verbose,
                  "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",

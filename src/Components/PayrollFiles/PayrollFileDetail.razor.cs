@@ -12,10 +12,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norsaro.EmployeeDossier.Application.Abstraction;
 using Norsaro.EmployeeDossier.Domain.Document;
-using Norsaro.EmployeeDossier.WebAssembly.Client.Components.Documents;
 using Norsaro.EmployeeDossier.WebAssembly.Client.Dialogs;
 using Norsaro.EmployeeDossier.WebAssembly.Client.Services;
-using Norsaro.EmployeeDossier.WebAssembly.Client.Utility;
 
 namespace Norsaro.EmployeeDossier.WebAssembly.Client.Components.PayrollFiles;
 

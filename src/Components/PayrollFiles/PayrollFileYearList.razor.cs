@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.JSInterop;
 using Radzen;
+using Radzen.Blazor;
 using System.IO;
 using Norsaro.EmployeeDossier.Application.Abstraction;
 using Norsaro.EmployeeDossier.Domain.Document;

@@ -1,0 +1,5 @@
+namespace Norsaro.EmployeeDossier.WebAssembly.Client.Classes;
+
+public class SearchHandler : ISearchHandler
+{
+}
