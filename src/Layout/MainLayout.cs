@@ -76,106 +76,102 @@ public class MainLayout: LayoutComponentBase
     {
         await base.OnAfterRenderAsync(firstRender);
 
-        // The work runs only on renders after the first. Every such render reads the session
-        // again.
-        if (!firstRender)
+        // Read anew on every render, the first one included, so a session stored by the loading
+        // branch below is picked up on the next render, and a layout that renders only once, such
+        // as the not-found page's, still loads the user.
+        UserSessionData = UserService?.GetSessionData();
+        
+        if (UserSessionData != null)
         {
-            // Read anew each time, so a session stored by the loading branch below is picked up on
-            // the next render.
-            UserSessionData = UserService?.GetSessionData();
-            
-            if (UserSessionData != null)
+            if (!string.IsNullOrEmpty(UserSessionData?.Language))
             {
-                if (!string.IsNullOrEmpty(UserSessionData?.Language))
+                // The cultures change only when the language was set. The process-wide
+                // defaults then make threads without their own culture use the user's
+                // language.
+                if (await LocalizationService.SetCurrentLanguageAsync(UserSessionData.Language))
                 {
-                    // The cultures change only when the language was set. The process-wide
-                    // defaults then make threads without their own culture use the user's
-                    // language.
-                    if (await LocalizationService.SetCurrentLanguageAsync(UserSessionData.Language))
-                    {
-                        var languageInfo = await LocalizationService.GetCurrentLanguageAsync();
-                        
-                        CultureInfo.DefaultThreadCurrentCulture = languageInfo;
-                        CultureInfo.DefaultThreadCurrentUICulture = languageInfo;
+                    var languageInfo = await LocalizationService.GetCurrentLanguageAsync();
+                    
+                    CultureInfo.DefaultThreadCurrentCulture = languageInfo;
+                    CultureInfo.DefaultThreadCurrentUICulture = languageInfo;
 
-                        // Lets components that follow app state re-render in the new language.
-                        AppStateService.NotifyStateChanged();
-                    }
+                    // Lets components that follow app state re-render in the new language.
+                    AppStateService.NotifyStateChanged();
                 }
             }
-            else
+        }
+        else
+        {
+            // Root and authentication paths are skipped, so the sign-in callback can finish
+            // before any session loading starts.
+            if (!IsPageLoaded && !IsRootCallback())
             {
-                // Root and authentication paths are skipped, so the sign-in callback can finish
-                // before any session loading starts.
-                if (!IsPageLoaded && !IsRootCallback())
+                // A user already authenticated in the user service counts as loaded, without
+                // asking for a token.
+                IsPageLoaded = UserService.GetUser()?.Identity?.IsAuthenticated ?? false;
+                
+                if (IsPageLoaded)
                 {
-                    // A user already authenticated in the user service counts as loaded, without
-                    // asking for a token.
-                    IsPageLoaded = UserService.GetUser()?.Identity?.IsAuthenticated ?? false;
-                    
-                    if (IsPageLoaded)
-                    {
-                        await InvokeAsync(StateHasChanged);
-                    }
-                    else if (!IsLoadingUserData)
-                    {
-                        IsLoadingUserData = true;
+                    await InvokeAsync(StateHasChanged);
+                }
+                else if (!IsLoadingUserData)
+                {
+                    IsLoadingUserData = true;
 
-                        try
+                    try
+                    {
+                        var authenticationState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
+                        
+                        if (authenticationState.User.Identity?.IsAuthenticated == true)
                         {
-                            var authenticationState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
-                            
-                            if (authenticationState.User.Identity?.IsAuthenticated == true)
+                            if (!IsPageLoaded)
                             {
-                                if (!IsPageLoaded)
+                                var accessToken = await AccessTokenProvider.RequestAccessToken();
+                                
+                                switch (accessToken.Status)
                                 {
-                                    var accessToken = await AccessTokenProvider.RequestAccessToken();
-                                    
-                                    switch (accessToken.Status)
-                                    {
-                                        case AccessTokenResultStatus.Success:
-                                            if (accessToken.TryGetToken(out var token))
-                                            {
-                                                // The access token is attached as an extra identity
-                                                // holding one Authentication claim, so the user
-                                                // service receives it together with the user.
-                                                authenticationState.User.AddIdentity(
-                                                    new ClaimsIdentity(new List<Claim>()
-                                                    {
-                                                        new Claim(
-                                                            ClaimTypes.Authentication,
-                                                            token.Value)
-                                                    }));
+                                    case AccessTokenResultStatus.Success:
+                                        if (accessToken.TryGetToken(out var token))
+                                        {
+                                            // The access token is attached as an extra identity
+                                            // holding one Authentication claim, so the user
+                                            // service receives it together with the user.
+                                            authenticationState.User.AddIdentity(
+                                                new ClaimsIdentity(new List<Claim>()
+                                                {
+                                                    new Claim(
+                                                        ClaimTypes.Authentication,
+                                                        token.Value)
+                                                }));
 
-                                                await UserService!.SetUser(authenticationState.User);
-                                            }
+                                            await UserService!.SetUser(authenticationState.User);
+                                        }
 
-                                            // Loaded only once the user service holds a session.
-                                            // Otherwise the page stays on the spinner and a later
-                                            // render tries again.
-                                            IsPageLoaded = UserService?.GetSessionData() != null;
+                                        // Loaded only once the user service holds a session.
+                                        // Otherwise the page stays on the spinner and a later
+                                        // render tries again.
+                                        IsPageLoaded = UserService?.GetSessionData() != null;
 
-                                            AppStateService.NotifyStateChanged();
+                                        AppStateService.NotifyStateChanged();
 
-                                            await InvokeAsync(StateHasChanged);
-                                            break;
-                                        // The token needs user interaction, so the browser goes to
-                                        // login with the options the provider returned.
-                                        case AccessTokenResultStatus.RequiresRedirect:
-                                            NavigationManager.NavigateToLogin("authentication/login",
-                                                accessToken.InteractionOptions);
-                                            break;
-                                    }
+                                        await InvokeAsync(StateHasChanged);
+                                        break;
+                                    // The token needs user interaction, so the browser goes to
+                                    // login with the options the provider returned.
+                                    case AccessTokenResultStatus.RequiresRedirect:
+                                        NavigationManager.NavigateToLogin("authentication/login",
+                                            accessToken.InteractionOptions);
+                                        break;
                                 }
                             }
                         }
+                    }
 
-                        finally
-                        {
-                            // Cleared even when a call throws, so a later render can try again.
-                            // The exception itself still propagates.
-                            IsLoadingUserData = false;
-                        }
+                    finally
+                    {
+                        // Cleared even when a call throws, so a later render can try again.
+                        // The exception itself still propagates.
+                        IsLoadingUserData = false;
                     }
                 }
             }

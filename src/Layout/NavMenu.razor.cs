@@ -113,6 +113,11 @@ public class NavMenu : ComponentBase, IDisposable
     protected override async Task OnInitializedAsync()
     {
         await base.OnInitializedAsync();
+        await LoadDocuments();
+    }
+
+    private async Task LoadDocuments()
+    {
         var user = UserService.GetUser()?.Identity?.IsAuthenticated;
         if (user is true)
         {
@@ -124,7 +129,8 @@ public class NavMenu : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// On the first render this subscribes to state changes. On later renders it builds the years
+    /// On the first render this subscribes to state changes. On later renders it loads the
+    /// documents that no component has loaded yet, once the user is signed in, or builds the years
     /// if documents arrived in shared state after initialization.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -136,6 +142,12 @@ public class NavMenu : ComponentBase, IDisposable
         }
         else
         {
+            // Sign-in completes after this menu was initialized.
+            if (AppState.SalaryDocuments == null)
+            {
+                await LoadDocuments();
+            }
+
             if (AppState.SalaryDocuments != null && AppState.SalaryDocuments.Count > 0)
             {
                 // Years is rebuilt only while empty, so an existing list is not recomputed on

@@ -8,7 +8,10 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client.Services
     public class AppStateService(DialogService dialogService)
     {
 
-        public List<SalaryDocument> SalaryDocuments { get; set; } = [];
+        /// <summary>
+        /// Null until a component has loaded the documents.
+        /// </summary>
+        public List<SalaryDocument>? SalaryDocuments { get; set; }
         
         private bool _isLoading;
         /// <summary>

@@ -123,7 +123,7 @@ public partial class PayrollFileDetail : ComponentBase, IDisposable
         {
             if(!int.TryParse(Year, out int year))
             {
-                ErrorMessage = _localizer["PayrollFile.InvalidYear"];
+                ErrorMessage = _localizer["PayrollFile.InvalidYear", Year!];
                 return null;
             }
 
