@@ -76,102 +76,105 @@ public class MainLayout: LayoutComponentBase
     {
         await base.OnAfterRenderAsync(firstRender);
 
-        // Read anew on every render, the first one included, so a session stored by the loading
-        // branch below is picked up on the next render, and a layout that renders only once, such
-        // as the not-found page's, still loads the user.
-        UserSessionData = UserService?.GetSessionData();
-        
-        if (UserSessionData != null)
+        // The work runs on every render, the first one included, so a layout that renders only
+        // once, such as the not-found page's, still loads the user.
         {
-            if (!string.IsNullOrEmpty(UserSessionData?.Language))
+            // Read anew each time, so a session stored by the loading branch below is picked up on
+            // the next render.
+            UserSessionData = UserService?.GetSessionData();
+            
+            if (UserSessionData != null)
             {
-                // The cultures change only when the language was set. The process-wide
-                // defaults then make threads without their own culture use the user's
-                // language.
-                if (await LocalizationService.SetCurrentLanguageAsync(UserSessionData.Language))
+                if (!string.IsNullOrEmpty(UserSessionData?.Language))
                 {
-                    var languageInfo = await LocalizationService.GetCurrentLanguageAsync();
-                    
-                    CultureInfo.DefaultThreadCurrentCulture = languageInfo;
-                    CultureInfo.DefaultThreadCurrentUICulture = languageInfo;
+                    // The cultures change only when the language was set. The process-wide
+                    // defaults then make threads without their own culture use the user's
+                    // language.
+                    if (await LocalizationService.SetCurrentLanguageAsync(UserSessionData.Language))
+                    {
+                        var languageInfo = await LocalizationService.GetCurrentLanguageAsync();
+                        
+                        CultureInfo.DefaultThreadCurrentCulture = languageInfo;
+                        CultureInfo.DefaultThreadCurrentUICulture = languageInfo;
 
-                    // Lets components that follow app state re-render in the new language.
-                    AppStateService.NotifyStateChanged();
+                        // Lets components that follow app state re-render in the new language.
+                        AppStateService.NotifyStateChanged();
+                    }
                 }
             }
-        }
-        else
-        {
-            // Root and authentication paths are skipped, so the sign-in callback can finish
-            // before any session loading starts.
-            if (!IsPageLoaded && !IsRootCallback())
+            else
             {
-                // A user already authenticated in the user service counts as loaded, without
-                // asking for a token.
-                IsPageLoaded = UserService.GetUser()?.Identity?.IsAuthenticated ?? false;
-                
-                if (IsPageLoaded)
+                // Root and authentication paths are skipped, so the sign-in callback can finish
+                // before any session loading starts.
+                if (!IsPageLoaded && !IsRootCallback())
                 {
-                    await InvokeAsync(StateHasChanged);
-                }
-                else if (!IsLoadingUserData)
-                {
-                    IsLoadingUserData = true;
-
-                    try
+                    // A user already authenticated in the user service counts as loaded, without
+                    // asking for a token.
+                    IsPageLoaded = UserService.GetUser()?.Identity?.IsAuthenticated ?? false;
+                    
+                    if (IsPageLoaded)
                     {
-                        var authenticationState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
-                        
-                        if (authenticationState.User.Identity?.IsAuthenticated == true)
+                        await InvokeAsync(StateHasChanged);
+                    }
+                    else if (!IsLoadingUserData)
+                    {
+                        IsLoadingUserData = true;
+
+                        try
                         {
-                            if (!IsPageLoaded)
+                            var authenticationState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
+                            
+                            if (authenticationState.User.Identity?.IsAuthenticated == true)
                             {
-                                var accessToken = await AccessTokenProvider.RequestAccessToken();
-                                
-                                switch (accessToken.Status)
+                                if (!IsPageLoaded)
                                 {
-                                    case AccessTokenResultStatus.Success:
-                                        if (accessToken.TryGetToken(out var token))
-                                        {
-                                            // The access token is attached as an extra identity
-                                            // holding one Authentication claim, so the user
-                                            // service receives it together with the user.
-                                            authenticationState.User.AddIdentity(
-                                                new ClaimsIdentity(new List<Claim>()
-                                                {
-                                                    new Claim(
-                                                        ClaimTypes.Authentication,
-                                                        token.Value)
-                                                }));
+                                    var accessToken = await AccessTokenProvider.RequestAccessToken();
+                                    
+                                    switch (accessToken.Status)
+                                    {
+                                        case AccessTokenResultStatus.Success:
+                                            if (accessToken.TryGetToken(out var token))
+                                            {
+                                                // The access token is attached as an extra identity
+                                                // holding one Authentication claim, so the user
+                                                // service receives it together with the user.
+                                                authenticationState.User.AddIdentity(
+                                                    new ClaimsIdentity(new List<Claim>()
+                                                    {
+                                                        new Claim(
+                                                            ClaimTypes.Authentication,
+                                                            token.Value)
+                                                    }));
 
-                                            await UserService!.SetUser(authenticationState.User);
-                                        }
+                                                await UserService!.SetUser(authenticationState.User);
+                                            }
 
-                                        // Loaded only once the user service holds a session.
-                                        // Otherwise the page stays on the spinner and a later
-                                        // render tries again.
-                                        IsPageLoaded = UserService?.GetSessionData() != null;
+                                            // Loaded only once the user service holds a session.
+                                            // Otherwise the page stays on the spinner and a later
+                                            // render tries again.
+                                            IsPageLoaded = UserService?.GetSessionData() != null;
 
-                                        AppStateService.NotifyStateChanged();
+                                            AppStateService.NotifyStateChanged();
 
-                                        await InvokeAsync(StateHasChanged);
-                                        break;
-                                    // The token needs user interaction, so the browser goes to
-                                    // login with the options the provider returned.
-                                    case AccessTokenResultStatus.RequiresRedirect:
-                                        NavigationManager.NavigateToLogin("authentication/login",
-                                            accessToken.InteractionOptions);
-                                        break;
+                                            await InvokeAsync(StateHasChanged);
+                                            break;
+                                        // The token needs user interaction, so the browser goes to
+                                        // login with the options the provider returned.
+                                        case AccessTokenResultStatus.RequiresRedirect:
+                                            NavigationManager.NavigateToLogin("authentication/login",
+                                                accessToken.InteractionOptions);
+                                            break;
+                                    }
                                 }
                             }
                         }
-                    }
 
-                    finally
-                    {
-                        // Cleared even when a call throws, so a later render can try again.
-                        // The exception itself still propagates.
-                        IsLoadingUserData = false;
+                        finally
+                        {
+                            // Cleared even when a call throws, so a later render can try again.
+                            // The exception itself still propagates.
+                            IsLoadingUserData = false;
+                        }
                     }
                 }
             }
