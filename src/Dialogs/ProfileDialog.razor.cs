@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Radzen;
 using Radzen.Blazor;
+using Serilog;
 using System;
 using System.Collections.Generic;
 using System.Net.Mail;
@@ -18,6 +19,7 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client.Dialogs
         [Inject] IUserService UserService { get; set; }
         [Inject] IGenericWriteService GenericWriteService { get; set; }
         [Inject] DialogService DialogService { get; set; }
+        [Inject] NotificationService NotificationService { get; set; }
         [Inject] IStringLocalizer _localizer { get; set; }
 
         [Parameter] public AriadneEmployeeNotificationsProfile EmployeeProfile { get; set; } = new AriadneEmployeeNotificationsProfile();
@@ -54,15 +56,15 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client.Dialogs
             try
             {
                 IsBusy = true;
-                // An invalid address, missing session data or a null enqueue result leaves the
-                // dialog open without any message.
+                // An invalid address or missing session data leaves the dialog open without any
+                // message; a failed enqueue is handled like an exception.
                 if (IsEmailValid())
                 {
                     var employeeData = UserService?.GetSessionData();
                     if (employeeData?.Employee != null)
                     {
                         var accessToken = UserService.GetAccessToken();
-                        var result = await GenericWriteService.EnqueueWrite(accessToken, employeeData.Employee.ClientId, employeeData.Employee.Id, EmployeeProfile);
+                        var result = await GenericWriteService.EnqueueWrite(accessToken, employeeData.Employee.ClientId, employeeData.Employee.Id, EmployeeProfile) ?? throw new HttpRequestException("The profile could not be saved.");
                         if (result != null)
                         {
                             var cancellationTokenSource = new CancellationTokenSource();
@@ -84,11 +86,16 @@ namespace Norsaro.EmployeeDossier.WebAssembly.Client.Dialogs
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                // The dialog stays open, and the user is told that saving failed.
+                Log.Error(ex, "Saving the profile failed");
+                NotificationService.Notify(NotificationSeverity.Error, _localizer["Profile.Save.Error"]);
+            }
             finally
             {
-                // This always clears the busy state on the save button, including after a
-                // swallowed exception.
+                // This always clears the busy state on the save button, including after an
+                // exception.
                 IsBusy = false;
             }
         }

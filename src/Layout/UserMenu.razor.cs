@@ -27,6 +27,9 @@ public class UserMenu : ComponentBase, IDisposable
 
     [Inject]
     private DialogService DialogService { get; set; } = null!;
+
+    [Inject]
+    private NotificationService NotificationService { get; set; } = null!;
     
     [Inject]
     private Services.AppStateService AppState { get; set; } = null!;
@@ -142,7 +145,7 @@ public class UserMenu : ComponentBase, IDisposable
     /// <summary>
     /// Shows a busy dialog, loads the profile and both value lists in parallel, closes the busy
     /// dialog, then opens the profile dialog. The profile dialog opens only if the session has an
-    /// employee.
+    /// employee and all three loaded.
     /// </summary>
     private async Task OpenProfileDialog()
     {
@@ -202,13 +205,18 @@ public class UserMenu : ComponentBase, IDisposable
                       notificationsFromDigitalFileValuesTask,
                       emailAddressForDigitalFileNotificationsValuesTask);
 
-                employeeProfile = await employeeProfileTask;
-                notificationsFromDigitalFileValues = await notificationsFromDigitalFileValuesTask;
-                emailAddressForDigitalFileNotificationsValues = await emailAddressForDigitalFileNotificationsValuesTask;
+                // A request that fails gives null, which is handled like an exception.
+                employeeProfile = await employeeProfileTask ?? throw new HttpRequestException("The profile could not be loaded.");
+                notificationsFromDigitalFileValues = await notificationsFromDigitalFileValuesTask ?? throw new HttpRequestException("A value list could not be loaded.");
+                emailAddressForDigitalFileNotificationsValues = await emailAddressForDigitalFileNotificationsValuesTask ?? throw new HttpRequestException("A value list could not be loaded.");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            // Without the profile and both lists the dialog stays closed, and the user is told.
+            openDialog = false;
+            Log.Error(ex, "Loading the profile failed");
+            NotificationService.Notify(NotificationSeverity.Error, _localizer["Profile.Load.Error"]);
         }
         finally
         {

@@ -27,8 +27,24 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
     protected BunitAuthorizationContext Authorization { get; private set; } = null!;
     protected string? SignedInSubject { get; private set; }
 
+    /// <summary>
+    /// Requests under this path get 500 from the backend, as when it fails, and are counted.
+    /// </summary>
+    protected string? FailingPath { get; set; }
+    protected int FailedRequests { get; private set; }
+
     public async Task InitializeAsync()
     {
+        _backend.Use(async (context, next) =>
+        {
+            if (FailingPath is null || !context.Request.Path.StartsWithSegments(FailingPath))
+            {
+                await next(context);
+                return;
+            }
+            FailedRequests++;
+            context.Response.StatusCode = 500;
+        });
         await _backend.StartAsync();
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {

@@ -119,6 +119,22 @@ public class LayoutTests : AppTestContext
     }
 
     [Fact]
+    public async Task Profile_dialog_stays_closed_and_the_user_is_told_when_the_profile_cannot_be_loaded()
+    {
+        FailingPath = "/api/clients/100/employees/1001/profile";
+        await SignIn("employee-nl", loadSession: false);
+        var layout = RenderLayout();
+        layout.WaitForElement(".profile-menu-item-profile").Click();
+
+        layout.WaitForAssertion(() =>
+        {
+            Assert.Contains("The profile could not be loaded.", layout.Find(".rz-notification").TextContent);
+            Assert.Empty(layout.FindAll(".rz-dialog"));
+        });
+        Assert.Equal(1, FailedRequests);
+    }
+
+    [Fact]
     public void Counter_counts_clicks()
     {
         var counter = Render<Counter>();

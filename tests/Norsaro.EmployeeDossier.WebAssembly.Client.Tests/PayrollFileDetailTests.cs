@@ -57,6 +57,21 @@ public class PayrollFileDetailTests : AppTestContext
     }
 
     [Fact]
+    public async Task Detail_stops_asking_for_content_that_is_unavailable()
+    {
+        FailingPath = "/api/documents/rpd";
+        await SignIn("employee-nl");
+        var page = RenderDocument("2025", "0", "1");
+
+        page.WaitForAssertion(() => Assert.NotEqual(0, FailedRequests));
+        await Task.Delay(1000);
+        var requests = FailedRequests;
+        await Task.Delay(1000);
+        Assert.Equal(requests, FailedRequests);
+        Assert.Empty(page.FindAll(".element-pdf-viewer"));
+    }
+
+    [Fact]
     public async Task Print_hands_the_shown_pdf_to_the_print_dialog()
     {
         await SignIn("employee-nl");

@@ -86,7 +86,7 @@ public partial class PayrollFileDetail : ComponentBase, IDisposable
         if(firstRender)
             AppState.OnChange += OnStateChanged();
 
-        if(Document != null && string.IsNullOrEmpty(Base64DocumentContent))
+        if(Document != null && Base64DocumentContent is null)
         {
             DialogService.Open<BusyCardPage>("Loading", null, new Radzen.DialogOptions
             {
@@ -98,13 +98,13 @@ public partial class PayrollFileDetail : ComponentBase, IDisposable
                 CssClass = "rz-border-radius-2 loading-dialog"
             });
 #pragma warning disable CS8604 // Possible null reference argument.
-            // Runs after every render, not just the first, and fetches only while the content is
-            // still empty, so the fetch stops once it succeeds. The following NotifyStateChanged
-            // re-renders the page with the PDF.
+            // Runs after every render, not just the first, and fetches only while the content has
+            // not been fetched, so it is fetched once. The following NotifyStateChanged re-renders
+            // the page with the PDF.
             byte[] buffer = await DocumentService.GetDocumentContent(UserService.GetAccessToken(), Document.CategoryNs, Document.CategoryType, Document.Id);
 #pragma warning restore CS8604 // Possible null reference argument.
-            // A null buffer leaves the content empty, so the next render fetches again.
-            Base64DocumentContent = buffer is not null ? Convert.ToBase64String(buffer) : null;
+            // A null buffer leaves the content empty, and the page shows no PDF.
+            Base64DocumentContent = buffer is not null ? Convert.ToBase64String(buffer) : string.Empty;
             DialogService.Close();
             AppState.NotifyStateChanged();
         }
