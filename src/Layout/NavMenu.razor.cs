@@ -118,8 +118,8 @@ public class NavMenu : ComponentBase, IDisposable
 
     private async Task LoadDocuments()
     {
-        var user = UserService.GetUser()?.Identity?.IsAuthenticated;
-        if (user is true)
+        var isLoggedIn = UserService.GetUser()?.Identity?.IsAuthenticated;
+        if (isLoggedIn is true)
         {
             // Documents are fetched only if no component has stored them in the shared state yet.
             // A null result is stored as an empty list, so it is not fetched again.
