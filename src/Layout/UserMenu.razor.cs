@@ -229,7 +229,7 @@ public class UserMenu : ComponentBase, IDisposable
         if (openDialog)
         {
             // The dialog result is awaited but not used.
-            _ = (AriadneEmployeeNotificationsProfile)await DialogService.OpenAsync<ProfileDialog>((string)_localizer["General.Profile"],
+            await DialogService.OpenAsync<ProfileDialog>((string)_localizer["General.Profile"],
                               new Dictionary<string, object> {
                                          { "EmployeeProfile", employeeProfile },
                                          { "NotificationsFromDigitalFileValues", notificationsFromDigitalFileValues },
